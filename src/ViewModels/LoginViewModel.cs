@@ -1,0 +1,13 @@
+namespace MelveLia.ViewModels
+{
+    public class LoginViewModel : BaseViewModel
+    {
+        public string UserPoolDomain => "https://signin.harborlight.example";
+        public string CodeUrl => "https://signin.harborlight.example/login?response_type=code&" +
+                                 "client_id=YOUR_CLIENT_ID&redirect_uri=melvelia://&state=signedIn";
+        public string TokenUrl => "https://signin.harborlight.example/login?response_type=token&" +
+                               "client_id=YOUR_CLIENT_ID&redirect_uri=melvelia://&state=signedIn";
+        public string RedirectUri => "melvelia%3A%2F%2F";
+        public string ClientId => "YOUR_CLIENT_ID";
+    }
+}
