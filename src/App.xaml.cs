@@ -33,6 +33,7 @@ namespace MelveLia
         public static MainPage RootPage => Current.MainPage as MainPage;
         public static DateTime RefreshTime { get; set; }
         public static string ApiEndpointUrl = "https://api.squadapp.example/dev/";
+        public static string UserPoolDomain = "https://signin.harborlight.example";
         public static SquadModel ActiveSquad { get; set; } = new SquadModel();
         public static int MessageId { get; set; } = -1;
         public static bool IsSmokeTimerRunning { get; set; } = false;

@@ -1,5 +1,4 @@
 using MelveLia.CustomControls;
-using MelveLia.Services;
 using MelveLia.ViewModels;
 using System;
 using System.Collections.ObjectModel;

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Plugin.InAppBilling;
 using MelveLia.Models;
+using MelveLia.ViewModels;
 
 namespace MelveLia.Views
 {

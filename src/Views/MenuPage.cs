@@ -30,12 +30,12 @@ namespace MelveLia.Views
                 menuItems = new List<MenuItemModel>
                 {
                     new MenuItemModel { Id = MenuItemType.Home, Title="Home" },
-                    new MenuItemModel { Id = MenuItemType.Profile, Title="Profile" },
-                    new MenuItemModel { Id = MenuItemType.Squad, Title="Squad" },
-                    new MenuItemModel { Id = MenuItemType.Invitations, Title="Invitations" },
-                    new MenuItemModel { Id = MenuItemType.ResponseTraining, Title="Response Training" },
-                    new MenuItemModel { Id = MenuItemType.Disclaimer, Title="Disclaimer" },
-                    new MenuItemModel { Id = MenuItemType.Help, Title="App Tutorials" },
+                    new MenuItemModel { Id = MenuItemType.ProfileSettings, Title="Profile" },
+                    new MenuItemModel { Id = MenuItemType.SquadList, Title="Squad" },
+                    new MenuItemModel { Id = MenuItemType.InvitationList, Title="Invitations" },
+                    new MenuItemModel { Id = MenuItemType.ResponseTrainingPage, Title="Response Training" },
+                    new MenuItemModel { Id = MenuItemType.DisclaimerPage, Title="Disclaimer" },
+                    new MenuItemModel { Id = MenuItemType.AppTutorials, Title="App Tutorials" },
                     new MenuItemModel { Id = MenuItemType.Logout, Title="Logout" },
                 };
 

@@ -94,6 +94,7 @@ namespace MelveLia.Views
 
             // The reminder is stored before the page is popped.
             vm.SetCheckInReminder();
+            GenerateLocalNotification();
             Navigation.PopAsync();
         }
 

@@ -197,7 +197,7 @@ namespace MelveLia.Views
 
             // Resize mode lets the Android keyboard shrink the page so the input row stays
             // visible.
-            Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
+            Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
 
             // With no active squad the editor is disabled and no loading or polling starts.
             if (App.ActiveSquad.Guid == null)

@@ -1,5 +1,4 @@
 using MelveLia.Utils;
-using MelveLia.Views.Support;
 using System;
 using System.Net.Http;
 using Xamarin.Essentials;

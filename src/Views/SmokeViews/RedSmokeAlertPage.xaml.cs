@@ -68,7 +68,7 @@ namespace MelveLia.Views.SmokeViews
         {
             await PopupNavigation.Instance.PopAsync();
 
-            await RootPage.NavigateFromMenu((int)ProfilePage.MenuItemType.Help);
+            await RootPage.NavigateFromMenu((int)MenuItemType.AppTutorials);
         }
 
         async void SmokeSignalMap_MapClicked(object sender, MapClickedEventArgs e)

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using MelveLia.ViewModels;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace MelveLia.Views.SmokeViews
 {

@@ -33,7 +33,7 @@ namespace MelveLia.Views.SmokeViews
             // Close the popup before pushing, because popups sit above the main page and would
             // otherwise cover the squad chat.
             await PopupNavigation.Instance.PopAsync();
-            await RootPage.Detail.Navigation.PushAsync(new Views.SmokeViews.SquadChatPage());
+            await RootPage.Detail.Navigation.PushAsync(new Views.SquadChatPage());
         }
         async void HowToHelp_Clicked(System.Object sender, System.EventArgs e)
         {

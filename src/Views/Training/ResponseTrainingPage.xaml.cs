@@ -1,4 +1,5 @@
 using System;
+using MelveLia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -7,9 +8,16 @@ namespace MelveLia.Views.Training
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResponseTrainingPage : ContentPage
     {
+        ResponseTrainingViewModel vm;
+
+        /// <summary>
+        /// Markup is compiled ahead of time, so InitializeComponent must run before anything
+        /// touches named elements or bindings.
+        /// </summary>
         public ResponseTrainingPage()
         {
             InitializeComponent();
+            BindingContext = vm = new ResponseTrainingViewModel();
             // Sets the back-button label shown on pages pushed from this one, not on this page
             // itself.
             NavigationPage.SetBackButtonTitle(this, "Back");

@@ -11,8 +11,12 @@ namespace MelveLia.Views.Tutorials
     {
         TutorialViewModel vm;
 
+        /// <summary>
+        /// Code-behind only loads XAML; button handling must be wired in markup.
+        /// </summary>
         public RedWhiteTutorialPage()
         {
+            // Must run first; it builds the XAML-declared controls before use.
             // InitializeComponent must run first so the XAML-defined controls exist before the
             // binding context is set.
             InitializeComponent();

@@ -7,12 +7,12 @@ using System.Windows.Input;
 using Xamarin.Forms;
 namespace MelveLia.ViewModels
 {
-    public class HomeViewModel : BaseViewModel
+    public class SmokeViewModel : BaseViewModel
     {
         public ICommand ShowAlertCommand { get; private set; }
 
         private MainPage RootPage => Application.Current.MainPage as MainPage;
-        public HomeViewModel()
+        public SmokeViewModel()
         {
             try
             {

@@ -1,0 +1,7 @@
+namespace MelveLia.Interfaces
+{
+    public interface IClearWebViewCookies
+    {
+        void ClearAllWebViewCookies();
+    }
+}

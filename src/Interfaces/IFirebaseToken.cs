@@ -1,0 +1,7 @@
+namespace MelveLia.Interfaces
+{
+    public interface IFirebaseToken
+    {
+        string FirebaseTokenValue();
+    }
+}

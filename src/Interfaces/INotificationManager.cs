@@ -1,0 +1,7 @@
+namespace MelveLia.Interfaces
+{
+    public interface INotificationManager
+    {
+        void ScheduleNotifications(string title, string message);
+    }
+}

@@ -1,0 +1,8 @@
+namespace MelveLia.Interfaces
+{
+    public interface IPushNotification
+    {
+        string GetNotificationType();
+        void ClearNotificationType();
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelveLia.Models
+{
+    public class Group
+    {
+    }
+}

@@ -1,0 +1,50 @@
+using MelveLia.Models;
+using MelveLia.ViewModels;
+using Newtonsoft.Json;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace MelveLia.Utils
+{
+    /// <summary>
+    /// Calls the hosted sign-in at LoginViewModel.UserPoolDomain: the token endpoint for the code
+    /// and refresh grants, the user info endpoint and logout.
+    /// </summary>
+    public static class CognitoHelperUtil
+    {
+        private static readonly HttpClient client = new HttpClient();
+
+        public static async Task<OAuthToken> GetAccessTokenFromCode(string path, string code)
+        {
+            LoginViewModel vm = new LoginViewModel();
+            var body = new StringContent("grant_type=authorization_code&client_id=" + vm.ClientId + "&code=" + code + "&redirect_uri=" + vm.RedirectUri, Encoding.UTF8, "application/x-www-form-urlencoded");
+            HttpResponseMessage response = await client.PostAsync(vm.UserPoolDomain + path, body);
+            return JsonConvert.DeserializeObject<OAuthToken>(await response.Content.ReadAsStringAsync());
+        }
+
+        public static async Task<OAuthToken> GetRefreshToken(string path, string refreshToken)
+        {
+            LoginViewModel vm = new LoginViewModel();
+            var body = new StringContent("grant_type=refresh_token&client_id=" + vm.ClientId + "&refresh_token=" + refreshToken, Encoding.UTF8, "application/x-www-form-urlencoded");
+            HttpResponseMessage response = await client.PostAsync(vm.UserPoolDomain + path, body);
+            return JsonConvert.DeserializeObject<OAuthToken>(await response.Content.ReadAsStringAsync());
+        }
+
+        public static async Task<UserInfoModel> GetAccessToken(string path, string accessToken)
+        {
+            LoginViewModel vm = new LoginViewModel();
+            var request = new HttpRequestMessage(HttpMethod.Get, vm.UserPoolDomain + path);
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
+            HttpResponseMessage response = await client.SendAsync(request);
+            response.EnsureSuccessStatusCode();
+            return JsonConvert.DeserializeObject<UserInfoModel>(await response.Content.ReadAsStringAsync());
+        }
+
+        public static async Task Logout()
+        {
+            LoginViewModel vm = new LoginViewModel();
+            await client.GetAsync(vm.UserPoolDomain + "/logout?client_id=" + vm.ClientId + "&logout_uri=" + vm.RedirectUri);
+        }
+    }
+}
