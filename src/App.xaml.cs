@@ -561,6 +561,10 @@ namespace MelveLia
                                     RunThirtySecondTimer();
                                 }
                             }
+                            else
+                            {
+                                RunFiveSecondTimer();
+                            }
                         });
 
                     });
@@ -610,6 +614,10 @@ namespace MelveLia
                                 {
                                     RunThirtySecondTimer();
                                 }
+                            }
+                            else
+                            {
+                                RunThirtySecondTimer();
                             }
                         });
 

@@ -130,15 +130,17 @@ namespace MelveLia.Views
                                 }
 
                             }
+                            else
+                            {
+                                RunFiveSecondTimer();
+                            }
                         });
                     });
                 }
 
 
                 // Each timer fires once; the next one is scheduled only after the load finishes,
-                // so loads never overlap. If ChatMessages is empty after a load, no new timer is
-                // set and polling stops while IsChatTimerRunning stays true, which also blocks
-                // StartChatTimer from restarting it.
+                // so loads never overlap. An empty chat keeps the current cadence.
                 return false; // return true to repeat counting, false to stop timer
             });
         }
@@ -178,6 +180,10 @@ namespace MelveLia.Views
                                     RunThirtySecondTimer();
                                 }
 
+                            }
+                            else
+                            {
+                                RunThirtySecondTimer();
                             }
                         });
                     });

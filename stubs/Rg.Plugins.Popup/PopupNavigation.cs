@@ -68,14 +68,47 @@ namespace Rg.Plugins.Popup.Services
 
         public Task PushAsync(PopupPage page, bool animate = true)
         {
+            return OnMainThread(() => Push(page, animate));
+        }
+
+        public Task PopAsync(bool animate = true)
+        {
+            return OnMainThread(() => Pop(animate));
+        }
+
+        // Popups are views: like the package, the stack is changed on the main thread only.
+        private static Task OnMainThread(Action action)
+        {
+            if (!Device.IsInvokeRequired)
+            {
+                action();
+                return Task.CompletedTask;
+            }
+            var done = new TaskCompletionSource<bool>();
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    done.SetException(ex);
+                }
+            });
+            return done.Task;
+        }
+
+        private void Push(PopupPage page, bool animate)
+        {
             stack.Add(page);
             page.Parent = Application.Current;
             Pushed?.Invoke(this, new PopupNavigationEventArgs(page, animate));
             page.SendAppearing();
-            return Task.CompletedTask;
         }
 
-        public Task PopAsync(bool animate = true)
+        private void Pop(bool animate)
         {
             if (stack.Count == 0)
             {
@@ -86,7 +119,6 @@ namespace Rg.Plugins.Popup.Services
             page.SendDisappearing();
             page.Parent = null;
             Popped?.Invoke(this, new PopupNavigationEventArgs(page, animate));
-            return Task.CompletedTask;
         }
     }
 }
