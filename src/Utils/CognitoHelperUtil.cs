@@ -13,7 +13,7 @@ namespace MelveLia.Utils
     /// </summary>
     public static class CognitoHelperUtil
     {
-        private static readonly HttpClient client = new HttpClient();
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 
         public static async Task<OAuthToken> GetAccessTokenFromCode(string path, string code)
         {

@@ -1,0 +1,76 @@
+// Shared set-up: one stand-in server for the whole run; each test starts the phone on a new data folder with
+// fast app timers, default phone settings and no store purchases.
+using MelveLia.Host;
+using MelveLia.Server;
+using Plugin.InAppBilling;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MelveLia.Tests
+{
+    public sealed class ServerFixture : IDisposable
+    {
+        public StandInServer Server { get; } = StandInServer.Start();
+
+        public void Dispose() => Server.Stop();
+    }
+
+    [CollectionDefinition("phone")]
+    public sealed class PhoneCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    [Collection("phone")]
+    public abstract class PhoneTest : IDisposable
+    {
+        protected PhoneTest(ServerFixture fixture)
+        {
+            Server = fixture.Server;
+            App.ApiEndpointUrl = Server.Url + "/dev/";
+            App.UserPoolDomain = Server.Url;
+            Phone.TimerScale = 0.01;
+            Phone.PushToken = "host-device-token";
+            Phone.NotificationType = null;
+            Phone.AnswerAlert = Phone.DefaultAnswer;
+            Phone.AlertAnswers.Clear();
+            DeviceStandIn.Location = null;
+            DeviceStandIn.NetworkAccess = NetworkAccess.Internet;
+            CrossInAppBilling.Current.ClearPurchases();
+            DataFolder = Path.Combine(Path.GetTempPath(), "melvelia-tests", Guid.NewGuid().ToString("N"));
+        }
+
+        protected StandInServer Server { get; }
+
+        protected string DataFolder { get; }
+
+        protected void Start(string platform = "Android") => Phone.Start(DataFolder, platform);
+
+        protected static T WaitForPage<T>(int timeoutMs = 10000) where T : Page
+        {
+            Assert.True(Phone.WaitFor(() => Phone.CurrentPage is T, timeoutMs), $"expected {typeof(T).Name}, shown: {Phone.CurrentPage?.GetType().Name}");
+            return (T)Phone.CurrentPage;
+        }
+
+        protected static void Click(Element root, string text)
+        {
+            var button = Phone.FindByText<Button>(root, text);
+            Assert.True(button != null, $"no button \"{text}\" on {root.GetType().Name}");
+            Phone.Click(button);
+        }
+
+        protected static void AssertNoErrors() => Assert.Empty(Phone.Errors);
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(DataFolder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
