@@ -143,12 +143,12 @@ namespace MelveLia.ViewModels
                         await PopupNavigation.Instance.PushAsync(new WhiteSmokeAlertPage(smokeMessage), true);
                         break;
                     case "red":
-                        // A red popup is shown once per latestSequence value, recorded in
-                        // App.LastAlertId, so repeated polls with the same cursor do not stack red
-                        // popups. White alerts have no such guard.
-                        if (App.LastAlertId != latestSequence)
+                        // A red popup is shown once per message, its sequence recorded in
+                        // App.LastAlertId, so polls that fetch it again do not stack red popups.
+                        // White alerts have no such guard.
+                        if (App.LastAlertId != smokeMessage.Sequence)
                         {
-                            App.LastAlertId = latestSequence;
+                            App.LastAlertId = smokeMessage.Sequence;
                             await PopupNavigation.Instance.PushAsync(new RedSmokeAlertPage(smokeMessage), true);
                         }
                         break;

@@ -116,7 +116,7 @@ namespace MelveLia.ViewModels
         }
         /// <summary>
         /// Tapping the same entry toggles it. Tapping another entry collapses the previous one and
-        /// opens the new one. Either way the item is reinserted so the list redraws it.
+        /// opens the new one. Each changed entry is reinserted so the list redraws it.
         /// </summary>
         public void ExpandOrCollapseSelectedDisclaimer(DisclaimerModel disclaimer)
         {
@@ -131,6 +131,7 @@ namespace MelveLia.ViewModels
                 if (PreviousSelectedDisclaimer != null)
                 {
                     PreviousSelectedDisclaimer.IsVisible = false;
+                    UpdateDisclaimers(PreviousSelectedDisclaimer);
                 }
                 disclaimer.IsVisible = true;
                 UpdateDisclaimers(disclaimer);

@@ -91,7 +91,6 @@ namespace MelveLia.ViewModels
                 {
                     HttpResponseMessage messageResponse = await client.GetAsync(App.ApiEndpointUrl + "squad?squad=" + squad.Guid);
                     string responseBody = await messageResponse.Content.ReadAsStringAsync();
-                    squadMembers.Clear();
                     squadMembers = JsonConvert.DeserializeObject<ObservableCollection<SquadMemberModel>>(responseBody);
                     SquadInvitations.Add(new InvitationModel()
                     {

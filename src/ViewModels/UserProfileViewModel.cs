@@ -69,7 +69,6 @@ namespace MelveLia.ViewModels
         }
         public async Task SaveProfile()
         {
-            if (IsBusy) return;
             IsBusy = true;
             try
             {

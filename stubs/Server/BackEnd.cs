@@ -148,11 +148,11 @@ namespace MelveLia.Server
                 var squad = q("squad");
                 var after = q("after");
                 var from = 0;
-                if (string.IsNullOrEmpty(squad) || (!string.IsNullOrEmpty(after) && !int.TryParse(after, out from)))
+                if (!string.IsNullOrEmpty(after) && !int.TryParse(after, out from))
                 {
                     return Bad;
                 }
-                var list = s.Messages.TryGetValue(squad, out var m) ? m.Where(x => x.Sequence > from) : Enumerable.Empty<ChatMessage>();
+                var list = s.Messages.TryGetValue(squad ?? "", out var m) ? m.Where(x => x.Sequence > from) : Enumerable.Empty<ChatMessage>();
                 return StandInServer.Json(list);
             });
 
