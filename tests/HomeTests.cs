@@ -57,7 +57,7 @@ namespace MelveLia.Tests
             Assert.True(Phone.WaitFor(() => Phone.Find<Entry>(profile, "UserProfileName").Text == user));
             Phone.SetText(Phone.FindAll<Entry>(profile).First(e => e.Placeholder == "City"), "Reno");
             Click(profile, "SAVE");
-            Assert.True(Phone.WaitFor(() => Phone.Alerts.Any(a => a.Title == "Profile Updated")));
+            Assert.True(Phone.WaitFor(() => Phone.Alerts.Count(a => a.Title == "Profile Updated") == 2));
             Assert.Equal("Reno", Server.Store.Profiles.Values.Single(p => p.CognitoId == user).City);
             Assert.Same(profile, Phone.CurrentPage);
             Assert.NotNull(Phone.FindAll<BottomNavView>(profile).SingleOrDefault());

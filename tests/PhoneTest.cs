@@ -47,18 +47,9 @@ namespace MelveLia.Tests
 
         protected void Start(string platform = "Android") => Phone.Start(DataFolder, platform);
 
-        protected static T WaitForPage<T>(int timeoutMs = 10000) where T : Page
-        {
-            Assert.True(Phone.WaitFor(() => Phone.CurrentPage is T, timeoutMs), $"expected {typeof(T).Name}, shown: {Phone.CurrentPage?.GetType().Name}");
-            return (T)Phone.CurrentPage;
-        }
+        protected static T WaitForPage<T>(int timeoutMs = 10000) where T : Page => People.Wait<T>(timeoutMs);
 
-        protected static void Click(Element root, string text)
-        {
-            var button = Phone.FindByText<Button>(root, text);
-            Assert.True(button != null, $"no button \"{text}\" on {root.GetType().Name}");
-            Phone.Click(button);
-        }
+        protected static void Click(Element root, string text) => People.Press(root, text);
 
         protected static void AssertNoErrors() => Assert.Empty(Phone.Errors);
 
