@@ -17,16 +17,18 @@ namespace MelveLia.Utils
 
         public static async Task<OAuthToken> GetAccessTokenFromCode(string path, string code)
         {
-            LoginViewModel vm = new LoginViewModel();
-            var body = new StringContent("grant_type=authorization_code&client_id=" + vm.ClientId + "&code=" + code + "&redirect_uri=" + vm.RedirectUri, Encoding.UTF8, "application/x-www-form-urlencoded");
-            HttpResponseMessage response = await client.PostAsync(vm.UserPoolDomain + path, body);
-            return JsonConvert.DeserializeObject<OAuthToken>(await response.Content.ReadAsStringAsync());
+            return await RequestToken(path, "grant_type=authorization_code&code=" + code + "&redirect_uri=" + new LoginViewModel().RedirectUri);
         }
 
         public static async Task<OAuthToken> GetRefreshToken(string path, string refreshToken)
         {
+            return await RequestToken(path, "grant_type=refresh_token&refresh_token=" + refreshToken);
+        }
+
+        private static async Task<OAuthToken> RequestToken(string path, string grant)
+        {
             LoginViewModel vm = new LoginViewModel();
-            var body = new StringContent("grant_type=refresh_token&client_id=" + vm.ClientId + "&refresh_token=" + refreshToken, Encoding.UTF8, "application/x-www-form-urlencoded");
+            var body = new StringContent(grant + "&client_id=" + vm.ClientId, Encoding.UTF8, "application/x-www-form-urlencoded");
             HttpResponseMessage response = await client.PostAsync(vm.UserPoolDomain + path, body);
             return JsonConvert.DeserializeObject<OAuthToken>(await response.Content.ReadAsStringAsync());
         }
