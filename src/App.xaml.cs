@@ -46,6 +46,7 @@ namespace MelveLia
         public static int LastAlertId { get; set; } = -1;
 
         private static bool subscriptionPurchased = false;
+        private static int smokeLoop = 0;
         #endregion
 
         #region Class Init
@@ -468,7 +469,7 @@ namespace MelveLia
 
             IsSmokeTimerRunning = true;
 
-            RunFiveSecondTimer();
+            RunFiveSecondTimer(++smokeLoop);
         }
 
         public static void StartEscalationTimer()
@@ -520,11 +521,11 @@ namespace MelveLia
         #endregion
 
         #region Timers
-        private static void RunFiveSecondTimer()
+        private static void RunFiveSecondTimer(int loop)
         {
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
-                if (IsSmokeTimerRunning)
+                if (IsSmokeTimerRunning && loop == smokeLoop)
                 {
                     Task.Factory.StartNew(async () =>
                     {
@@ -554,16 +555,16 @@ namespace MelveLia
 
                                 if (chatTime.ToLocalTime() > DateTime.Now)
                                 {
-                                    RunFiveSecondTimer();
+                                    RunFiveSecondTimer(loop);
                                 }
                                 else
                                 {
-                                    RunThirtySecondTimer();
+                                    RunThirtySecondTimer(loop);
                                 }
                             }
                             else
                             {
-                                RunFiveSecondTimer();
+                                RunFiveSecondTimer(loop);
                             }
                         });
 
@@ -574,11 +575,11 @@ namespace MelveLia
             });
         }
 
-        private static void RunThirtySecondTimer()
+        private static void RunThirtySecondTimer(int loop)
         {
             Device.StartTimer(TimeSpan.FromSeconds(30), () =>
             {
-                if (IsSmokeTimerRunning)
+                if (IsSmokeTimerRunning && loop == smokeLoop)
                 {
                     Task.Factory.StartNew(async () =>
                     {
@@ -608,16 +609,16 @@ namespace MelveLia
 
                                 if (chatTime.ToLocalTime() > DateTime.Now)
                                 {
-                                    RunFiveSecondTimer();
+                                    RunFiveSecondTimer(loop);
                                 }
                                 else
                                 {
-                                    RunThirtySecondTimer();
+                                    RunThirtySecondTimer(loop);
                                 }
                             }
                             else
                             {
-                                RunThirtySecondTimer();
+                                RunThirtySecondTimer(loop);
                             }
                         });
 
@@ -811,7 +812,15 @@ namespace MelveLia
                 //WebView control cookie cleanup
                 DependencyService.Get<IClearWebViewCookies>().ClearAllWebViewCookies();
 
-                await CognitoHelperUtil.Logout();
+                // The session on the phone is cleared even when the sign-in service is out of reach.
+                try
+                {
+                    await CognitoHelperUtil.Logout();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.Message);
+                }
                 
                 app.Properties.Remove("TokenExpiration");
                 app.Properties.Remove("UserGuid");

@@ -55,12 +55,19 @@ namespace MelveLia.Tests
             People.SignInToHome(Server, user, user + "@example.org");
             var profile = (UserProfilePage)Choose(MenuItemType.ProfileSettings, typeof(UserProfilePage)).RootPage;
             Assert.True(Phone.WaitFor(() => Phone.Find<Entry>(profile, "UserProfileName").Text == user));
-            Phone.SetText(Phone.FindAll<Entry>(profile).First(e => e.Placeholder == "City"), "Reno");
+            var city = Phone.FindAll<Entry>(profile).First(e => e.Placeholder == "City");
+            Phone.SetText(city, "Reno");
             Click(profile, "SAVE");
             Assert.True(Phone.WaitFor(() => Phone.Alerts.Count(a => a.Title == "Profile Updated") == 2));
             Assert.Equal("Reno", Server.Store.Profiles.Values.Single(p => p.CognitoId == user).City);
             Assert.Same(profile, Phone.CurrentPage);
             Assert.NotNull(Phone.FindAll<BottomNavView>(profile).SingleOrDefault());
+
+            App.ApiEndpointUrl = Unreachable() + "/dev/";
+            Phone.SetText(city, "Elko");
+            Click(profile, "SAVE");
+            Assert.True(Phone.WaitFor(() => Phone.Alerts.Any(a => a.Title == "Profile Not Saved")));
+            Assert.Equal(2, Phone.Alerts.Count(a => a.Title == "Profile Updated"));
             AssertNoErrors();
         }
 
@@ -166,6 +173,13 @@ namespace MelveLia.Tests
 
             Phone.Resume();
             Assert.True(Phone.WaitFor(() => App.MessageId == 2));
+
+            for (var i = 0; i < 5; i++)
+            {
+                Phone.Sleep();
+                Phone.Resume();
+            }
+            Assert.InRange(MessageReadsPerSecond(), 1, OnePoll);
             AssertNoErrors();
         }
 

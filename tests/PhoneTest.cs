@@ -1,5 +1,7 @@
 // Shared set-up: one stand-in server for the whole run; each test starts the phone on a new data folder with
 // fast app timers, default phone settings and no store purchases.
+using System.Net;
+using System.Net.Sockets;
 using MelveLia.Host;
 using MelveLia.Server;
 using Plugin.InAppBilling;
@@ -52,6 +54,34 @@ namespace MelveLia.Tests
         protected static void Click(Element root, string text) => People.Press(root, text);
 
         protected static void AssertNoErrors() => Assert.Empty(Phone.Errors);
+
+        // A loopback address where nothing listens, as a server out of reach.
+        protected static string Unreachable()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+
+        // Squad messages fetched in a second by one poll at the five-second pace: at most one per 50 ms, with slack.
+        protected const int OnePoll = 25;
+
+        // How often the app fetched squad messages in the next second.
+        protected int MessageReadsPerSecond()
+        {
+            Func<int> reads = () =>
+            {
+                lock (Server.Store.Gate)
+                {
+                    return Server.Store.MessageReads;
+                }
+            };
+            var start = reads();
+            Thread.Sleep(1000);
+            return reads() - start;
+        }
 
         public void Dispose()
         {

@@ -66,12 +66,15 @@ namespace MelveLia.Tests
             AssertNoErrors();
         }
 
-        [Fact]
-        public void ARefusedRefreshAlertsAndLogsOut()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ARefusedRefreshAlertsAndLogsOut(bool unreachable)
         {
-            SignedIn("dee");
+            SignedIn("dee" + unreachable);
             RestartWith(("RefreshToken", "bogus"));
             WaitForPage<UserProfilePage>();
+            App.UserPoolDomain = unreachable ? Unreachable() : Server.Url;
             Phone.RunAsync(App.RefreshAccessToken).Wait();
             Assert.Contains(Phone.Alerts, a => a.Title == "Unable to Verify Access");
             WaitForPage<LoginPage>();
@@ -116,21 +119,24 @@ namespace MelveLia.Tests
             AssertNoErrors();
         }
 
-        [Fact]
-        public void LogoutFromTheMenuClearsTheSessionAndShowsTheLoginPage()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LogoutFromTheMenuClearsTheSessionAndShowsTheLoginPage(bool unreachable)
         {
-            new Mate(Server, "hal", "hal@example.org").CreateSquad("Alpha", "Hal");
-            SignedIn("hal");
+            new Mate(Server, "hal" + unreachable, "hal@example.org").CreateSquad("Alpha", "Hal");
+            SignedIn("hal" + unreachable);
             RestartWith(("ProfileCompleted", true), ("MelveLiaTutorial", true));
             WaitForPage<HomePage>();
             Assert.True(Phone.WaitFor(() => (string)Stored("SquadName") == "Alpha" && Stored("UserGuid") != null));
             var logouts = Server.Store.Logouts;
+            App.UserPoolDomain = unreachable ? Unreachable() : Server.Url;
             var menu = Phone.Find<ListView>(Phone.Run(() => App.RootPage.Master), "MelveLiaMenu");
             Phone.Run(() => menu.SelectedItem = ((IEnumerable<MenuItemModel>)menu.ItemsSource).Single(i => i.Title == "Logout"));
             WaitForPage<LoginPage>();
             Assert.All(new[] { "TokenExpiration", "UserGuid", "SquadGuid", "SquadName" }, key => Assert.Null(Stored(key)));
             Assert.Equal(1, Phone.CookieClears);
-            Assert.Equal(logouts + 1, Server.Store.Logouts);
+            Assert.Equal(logouts + (unreachable ? 0 : 1), Server.Store.Logouts);
             AssertNoErrors();
         }
 

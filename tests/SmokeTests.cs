@@ -1,4 +1,5 @@
 // Jobs 11-15: white and red smoke, smoke alerts from squad mates, escalation, squad chat.
+using System.Globalization;
 using MelveLia.Host;
 using MelveLia.Server;
 using MelveLia.Views;
@@ -93,6 +94,30 @@ namespace MelveLia.Tests
             }
         }
 
+        // Runs the test with the phone set to German, which writes decimals with a comma.
+        private static void InGermany(Action test)
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("0,5", 0.5.ToString());
+                test();
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+        }
+
+        // Ann is taken off the squad on the back end, which then refuses her posts.
+        private void Removed()
+        {
+            lock (Server.Store.Gate)
+            {
+                Server.Store.Squads[squad].Members.RemoveAll(m => m.Nickname == "Ann");
+            }
+        }
+
         private static int Count<T>() => Phone.Run(() => PopupNavigation.Instance.PopupStack.Count(p => p is T));
 
         private void ShowsSender(Page alert)
@@ -130,6 +155,39 @@ namespace MelveLia.Tests
             mate.Say(squad, "Copy that");
             Assert.True(Phone.WaitFor(() => Phone.Texts(list).Contains("Copy that")));
             Assert.Equal(5, cells().Count);
+
+            Removed();
+            Phone.SetText(editor, "Still there?");
+            Phone.Click(Phone.Find<ImageButton>(chat, "SendMessage"));
+            Assert.False(Phone.WaitFor(() => Phone.Run(() => editor.Text) != "Still there?", 1000));
+            Assert.Equal(5, Messages().Count);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void AnEmptyChatLeftAndOpenedAgainKeepsOnePollThatBringsNewMessages()
+        {
+            var home = Home();
+            Phone.Click(Phone.Find<ImageButton>(home, "BtnSquadChat"));
+            WaitForPage<SquadChatPage>();
+            Assert.True(Phone.WaitFor(() => App.IsChatTimerRunning));
+            // Back home and into the chat again, five times, each within one poll interval.
+            for (var i = 0; i < 5; i++)
+            {
+                Phone.Run(() =>
+                {
+                    Back();
+                    Phone.Click(Phone.Find<ImageButton>(home, "BtnSquadChat"));
+                });
+                WaitForPage<SquadChatPage>();
+                Assert.True(Phone.WaitFor(() => App.IsChatTimerRunning));
+            }
+            // The home page's smoke poll and one chat poll.
+            Assert.InRange(MessageReadsPerSecond(), 1, 2 * OnePoll);
+
+            mate.Say(squad, "Anyone up?");
+            var list = Phone.Find<ListView>(Phone.CurrentPage, "LvChatMessages");
+            Assert.True(Phone.WaitFor(() => Phone.Texts(list).Contains("Anyone up?")));
             AssertNoErrors();
         }
 
@@ -151,11 +209,15 @@ namespace MelveLia.Tests
             Back();
             Click(Hold<WhiteSmokeSendPage>(home, "ImgPopWhite", 3), "FUNCTION CHECK");
             Assert.True(Phone.WaitFor(() => Detail is FunctionCheckPage && !PopupNavigation.Instance.PopupStack.Any(p => p is WhiteSmokeSendPage)));
+
+            Removed();
+            Hold<WhiteSmokeSendPage>(home, "ImgPopWhite", 3);
+            Assert.True(Phone.WaitFor(() => Alerted("Smoke Signal Not Sent")));
             AssertNoErrors();
         }
 
         [Fact]
-        public void HoldingRedStartsTheEscalationAndPostsTheLocation()
+        public void HoldingRedStartsTheEscalationAndPostsTheLocation() => InGermany(() =>
         {
             DeviceStandIn.Location = new Location(51.5, -0.12);
             var home = Home();
@@ -172,7 +234,7 @@ namespace MelveLia.Tests
             Assert.Equal((0.0, 0.0), (Messages()[1].Latitude, Messages()[1].Longitude));
             Assert.True(Phone.WaitFor(() => Detail is FunctionCheckPage));
             AssertNoErrors();
-        }
+        });
 
         [Fact]
         public void RecentWhiteSmokeOfAMateOpensTheAlertWithChatHelpAndClose() => InIndia(() =>

@@ -90,11 +90,25 @@ namespace MelveLia.Tests
             var cy = Mate("cy");
             var bravo = hank.CreateSquad("Bravo", "Hank");
             var charlie = cy.CreateSquad("Charlie", "Cy");
+            var dee = Mate("dee");
+            var delta = dee.CreateSquad("Delta", "Dee");
             hank.Invite(bravo, Email);
             cy.Invite(charlie, Email);
+            dee.Invite(delta, Email);
             People.SignInToHome(Server, Ann, Email);
             var page = Open<InvitationsPage>("Invitations");
-            Shows(page, "Bravo", "Hank", "Charlie", "Cy");
+            Shows(page, "Bravo", "Hank", "Charlie", "Cy", "Delta", "Dee");
+
+            // Delta is gone from the back end by the time Ann accepts, so the join is refused.
+            lock (Server.Store.Gate)
+            {
+                Server.Store.Squads.Remove(delta);
+            }
+            var row = Row(page, delta);
+            Phone.SetText(row.Nickname, "Annie");
+            Phone.Click(row.Accept);
+            Assert.True(Phone.WaitFor(() => !Phone.Texts(page).Contains("Delta")));
+            Assert.Null(App.ActiveSquad.Guid);
 
             Phone.Click(Row(page, bravo).Accept);
             Alerted("Missing Nickname", 1);
@@ -102,7 +116,7 @@ namespace MelveLia.Tests
             Phone.Click(Row(page, charlie).Decline);
             Alerted("Decline Invitation?", 1);
 
-            var row = Row(page, bravo);
+            row = Row(page, bravo);
             Phone.SetText(row.Nickname, "Annie");
             Phone.Click(row.Accept);
             Assert.True(Phone.WaitFor(() => App.ActiveSquad.Guid == bravo));
@@ -121,6 +135,12 @@ namespace MelveLia.Tests
             Assert.Equal(2, Phone.Alerts.Count(a => a.Title == "Decline Invitation?"));
             Assert.Equal(new[] { "Cy" }, Nicknames(cy, charlie));
             Assert.Empty(Invited(charlie));
+
+            // The list is loaded again while the back end answers with an empty body.
+            App.ApiEndpointUrl = Server.Url + "/gone/";
+            Open<HomePage>("Home");
+            Shows(Open<InvitationsPage>("Invitations"), "You currently have no invitations");
+            Assert.False(Phone.WaitFor(() => Phone.Errors.Count > 0, 1000));
             AssertNoErrors();
         }
 

@@ -162,7 +162,8 @@ namespace MelveLia.ViewModels
             }
         }
         /// <summary>
-        /// Posts ChatText to the active squad, clears the input, then reloads.
+        /// Posts ChatText to the active squad, clears the input once the post is accepted, then
+        /// reloads.
         /// </summary>
         public async Task ExecuteSendMessageCommand()
         {
@@ -180,6 +181,7 @@ namespace MelveLia.ViewModels
                 var messageBody = new StringContent(jsonContent, Encoding.UTF8, "application/json");
 
                 HttpResponseMessage messageResponse = await client.PostAsync(App.ApiEndpointUrl + "squad/message", messageBody);
+                messageResponse.EnsureSuccessStatusCode();
                 ChatText = string.Empty;
             }
             catch (Exception ex)

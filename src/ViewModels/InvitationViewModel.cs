@@ -60,7 +60,7 @@ namespace MelveLia.ViewModels
                 HttpResponseMessage messageResponse = await client.GetAsync(App.ApiEndpointUrl + "squad/invitations?user=" + App.UserGuid);
                 string responseBody = await messageResponse.Content.ReadAsStringAsync();              
                 Squads.Clear();
-                Squads = JsonConvert.DeserializeObject<ObservableCollection<SquadModel>>(responseBody);
+                Squads = JsonConvert.DeserializeObject<ObservableCollection<SquadModel>>(responseBody) ?? new ObservableCollection<SquadModel>();
             }
             catch (Exception ex)
             {
@@ -111,7 +111,7 @@ namespace MelveLia.ViewModels
         }
         /// <summary>
         /// Refuses to join when the user already belongs to a squad. Otherwise it posts the join,
-        /// makes the squad active, and reloads the invitations.
+        /// makes the squad active once the join is accepted, and reloads the invitations.
         /// </summary>
         public async Task AcceptInvitation(string squadGuid, string userNickname)
         {
@@ -138,6 +138,7 @@ namespace MelveLia.ViewModels
                 var messageBody = new StringContent(jsonContent, Encoding.UTF8, "application/json");
 
                 HttpResponseMessage messageResponse = await client.PostAsync(App.ApiEndpointUrl + "squad", messageBody);
+                messageResponse.EnsureSuccessStatusCode();
 
                 await App.SetActiveSquad(Squads.Where(x => x.Guid == squadGuid).FirstOrDefault());
             }

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using MelveLia.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -30,12 +31,13 @@ namespace MelveLia.ViewModels
         /// <summary>
         /// Posts a white or red smoke alert to the active squad. Only red requests the device
         /// location. Other colors, and a red alert whose location lookup returns null, send 0 for
-        /// both coordinates.
+        /// both coordinates. The user is told when the alert did not reach the squad.
         /// </summary>
         public async Task SendSmoke(string color)
         {
             double latitude = 0;
             double longitude = 0;
+            bool sent = false;
 
             try
             {
@@ -56,13 +58,14 @@ namespace MelveLia.ViewModels
                     { "user", App.UserGuid },
                     { "squad", App.ActiveSquad.Guid },
                     { "smoke", color },
-                    { "latitude", latitude.ToString() },
-                    { "longitude", longitude.ToString() }
+                    { "latitude", latitude.ToString(CultureInfo.InvariantCulture) },
+                    { "longitude", longitude.ToString(CultureInfo.InvariantCulture) }
                 };
                 var jsonContent = JsonConvert.SerializeObject(parms);
                 var messageBody = new StringContent(jsonContent, Encoding.UTF8, "application/json");
 
                 HttpResponseMessage postResponse = await client.PostAsync(App.ApiEndpointUrl + "squad/smoke", messageBody);
+                sent = postResponse.IsSuccessStatusCode;
             }
             catch (FeatureNotSupportedException fnsEx)
             {
@@ -79,6 +82,11 @@ namespace MelveLia.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+            }
+
+            if (!sent)
+            {
+                await App.Current.MainPage.DisplayAlert("Smoke Signal Not Sent", "Your smoke signal did not reach your squad. Please verify you have a network connection and try again.", "OK");
             }
         }
     }

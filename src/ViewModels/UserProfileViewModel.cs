@@ -86,10 +86,7 @@ namespace MelveLia.ViewModels
                 var messageBody = new StringContent(jsonContent, Encoding.UTF8, "application/json");
 
                 HttpResponseMessage messageResponse = await client.PostAsync(App.ApiEndpointUrl + "user", messageBody);
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(ex.Message);
+                messageResponse.EnsureSuccessStatusCode();
             }
             finally
             {

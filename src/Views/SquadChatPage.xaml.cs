@@ -13,6 +13,7 @@ namespace MelveLia.Views
     public partial class SquadChatPage : ContentPage
     {
         private ChatViewModel vm;
+        private static int chatLoop = 0;
 
         public SquadChatPage()
         {
@@ -76,8 +77,8 @@ namespace MelveLia.Views
         }
 
         /// <summary>
-        /// The flag is app wide, so only one polling loop runs at a time even across page
-        /// instances.
+        /// The flag is app wide, and each start numbers its loop, so only the newest polling loop
+        /// runs even across page instances.
         /// </summary>
         public void StartChatTimer()
         {
@@ -88,15 +89,15 @@ namespace MelveLia.Views
             }
 
             App.IsChatTimerRunning = true;
-            RunFiveSecondTimer();
+            RunFiveSecondTimer(++chatLoop);
         }
 
-        private void RunFiveSecondTimer()
+        private void RunFiveSecondTimer(int loop)
         {
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
                 // See if we are on the page to continue the timer 
-                if (App.IsChatTimerRunning)
+                if (App.IsChatTimerRunning && loop == chatLoop)
                 {
                     // The load runs off the UI thread; any change to ChatMessages or the list view
                     // goes back through BeginInvokeOnMainThread below.
@@ -121,18 +122,18 @@ namespace MelveLia.Views
                                 // See if we have passed 5 minutes of the last message
                                 if (timeLimit.ToLocalTime() > DateTime.Now)
                                 {
-                                    RunFiveSecondTimer();
+                                    RunFiveSecondTimer(loop);
                                 }
                                 else
                                 {
                                     // Mins have been reached so lets stop checking every 5 seconds now!
-                                    RunThirtySecondTimer();
+                                    RunThirtySecondTimer(loop);
                                 }
 
                             }
                             else
                             {
-                                RunFiveSecondTimer();
+                                RunFiveSecondTimer(loop);
                             }
                         });
                     });
@@ -145,12 +146,12 @@ namespace MelveLia.Views
             });
         }
 
-        private void RunThirtySecondTimer()
+        private void RunThirtySecondTimer(int loop)
         {
             Device.StartTimer(TimeSpan.FromSeconds(30), () =>
             {
                 // See if we are on the page to continue the timer 
-                if (App.IsChatTimerRunning)
+                if (App.IsChatTimerRunning && loop == chatLoop)
                 {
                     // Run the background chat command 
                     Task.Factory.StartNew(async () =>
@@ -172,18 +173,18 @@ namespace MelveLia.Views
                                 // See if we have passed 5 minutes of the last message
                                 if (timeLimit.ToLocalTime() > DateTime.Now)
                                 {
-                                    RunFiveSecondTimer();
+                                    RunFiveSecondTimer(loop);
                                 }
                                 else
                                 {
                                     // Mins have been reached so lets stop checking every 5 seconds now!
-                                    RunThirtySecondTimer();
+                                    RunThirtySecondTimer(loop);
                                 }
 
                             }
                             else
                             {
-                                RunThirtySecondTimer();
+                                RunThirtySecondTimer(loop);
                             }
                         });
                     });
@@ -228,7 +229,7 @@ namespace MelveLia.Views
             base.OnDisappearing();
 
             // Clearing the flag makes any pending timer skip its load and not reschedule, ending
-            // the loop once the page is hidden.
+            // the loop once the page is hidden; an older loop ends the same way.
             App.IsChatTimerRunning = false;
         }
 

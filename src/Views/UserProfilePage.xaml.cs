@@ -85,6 +85,7 @@ namespace MelveLia.Views
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.Message);
+                await DisplayAlert("Profile Not Saved", "Your profile could not be saved. Please verify you have a network connection and try again.", "OK");
             }            
         }
 

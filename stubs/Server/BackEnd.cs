@@ -81,6 +81,7 @@ namespace MelveLia.Server
         public List<CheckIn> CheckIns { get; } = new List<CheckIn>();
         public Dictionary<string, DeviceToken> Devices { get; } = new Dictionary<string, DeviceToken>();
         public int Logouts { get; set; }
+        public int MessageReads { get; set; }
         public TimeSpan ClockOffset { get; set; }
 
         public DateTime Now => DateTime.UtcNow + ClockOffset;
@@ -147,6 +148,7 @@ namespace MelveLia.Server
             {
                 var squad = q("squad");
                 var after = q("after");
+                s.MessageReads++;
                 var from = 0;
                 if (!string.IsNullOrEmpty(after) && !int.TryParse(after, out from))
                 {
