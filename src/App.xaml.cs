@@ -812,15 +812,7 @@ namespace MelveLia
                 //WebView control cookie cleanup
                 DependencyService.Get<IClearWebViewCookies>().ClearAllWebViewCookies();
 
-                // The session on the phone is cleared even when the sign-in service is out of reach.
-                try
-                {
-                    await CognitoHelperUtil.Logout();
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine(e.Message);
-                }
+                await CognitoHelperUtil.Logout();
                 
                 app.Properties.Remove("TokenExpiration");
                 app.Properties.Remove("UserGuid");

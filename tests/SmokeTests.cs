@@ -159,7 +159,7 @@ namespace MelveLia.Tests
             Removed();
             Phone.SetText(editor, "Still there?");
             Phone.Click(Phone.Find<ImageButton>(chat, "SendMessage"));
-            Assert.False(Phone.WaitFor(() => Phone.Run(() => editor.Text) != "Still there?", 1000));
+            Assert.False(Phone.WaitFor(() => editor.Text != "Still there?", 1000));
             Assert.Equal(5, Messages().Count);
             AssertNoErrors();
         }

@@ -1,6 +1,7 @@
 using MelveLia.Models;
 using MelveLia.ViewModels;
 using Newtonsoft.Json;
+using System;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -43,10 +44,21 @@ namespace MelveLia.Utils
             return JsonConvert.DeserializeObject<UserInfoModel>(await response.Content.ReadAsStringAsync());
         }
 
+        /// <summary>
+        /// Ends the hosted session. A failure is only printed, so the callers still clear the
+        /// session on the phone when the sign-in service is out of reach.
+        /// </summary>
         public static async Task Logout()
         {
-            LoginViewModel vm = new LoginViewModel();
-            await client.GetAsync(vm.UserPoolDomain + "/logout?client_id=" + vm.ClientId + "&logout_uri=" + vm.RedirectUri);
+            try
+            {
+                LoginViewModel vm = new LoginViewModel();
+                await client.GetAsync(vm.UserPoolDomain + "/logout?client_id=" + vm.ClientId + "&logout_uri=" + vm.RedirectUri);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
         }
     }
 }

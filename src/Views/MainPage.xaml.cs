@@ -124,16 +124,7 @@ namespace MelveLia.Views
                 // Cookies are cleared so the hosted login page does not sign the previous user
                 // back in automatically.
                 Xamarin.Forms.DependencyService.Get<Interfaces.IClearWebViewCookies>().ClearAllWebViewCookies();
-
-                // The session on the phone is cleared even when the sign-in service is out of reach.
-                try
-                {
-                    await CognitoHelperUtil.Logout();
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(ex.Message);
-                }
+                await CognitoHelperUtil.Logout();
 
                 Application.Current.Properties.Remove("TokenExpiration");
                 Application.Current.Properties.Remove("UserGuid");
