@@ -23,9 +23,8 @@ namespace MelveLia.Views
             InitializeComponent();
             MasterBehavior = MasterBehavior.Popover;
 
-            // Key 0 holds the HomePage from the XAML, so Home is not rebuilt from the menu; this
-            // relies on MenuItemType.Home being 0.
-            MenuPages.Add(0, (NavigationPage)Detail);
+            // Home's key holds the HomePage from the XAML, so Home is not rebuilt from the menu.
+            MenuPages.Add((int)MenuItemType.Home, (NavigationPage)Detail);
         }
 
         public MainPage(Page detailPage)
@@ -33,9 +32,9 @@ namespace MelveLia.Views
             InitializeComponent();
             MasterBehavior = MasterBehavior.Popover;
 
-            // Key 0 takes the XAML home page before Detail is replaced, so choosing Home from the
-            // menu brings that page back rather than detailPage.
-            MenuPages.Add(0, (NavigationPage)Detail);
+            // Home's key takes the XAML home page before Detail is replaced, so choosing Home from
+            // the menu brings that page back rather than detailPage.
+            MenuPages.Add((int)MenuItemType.Home, (NavigationPage)Detail);
 
             Detail = new NavigationPage(detailPage);
         }

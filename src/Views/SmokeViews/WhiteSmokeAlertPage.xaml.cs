@@ -38,7 +38,7 @@ namespace MelveLia.Views.SmokeViews
         async void HowToHelp_Clicked(System.Object sender, System.EventArgs e)
         {
             await PopupNavigation.Instance.PopAsync();
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.ResponseTrainingPage);
         }
         async void CloseSmokeSignal_Clicked(System.Object sender, System.EventArgs e)
         {
