@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MelveLia.CustomControls;
 using MelveLia.ViewModels;
 using MelveLia.Models;
 
@@ -26,7 +25,6 @@ namespace MelveLia.Views
 		/// </summary>
 		private void LvDisclaimers_ItemTapped(object sender, ItemTappedEventArgs e)
 		{
-			var lvDisclaimer = sender as AccordianListView;
 			var selectedDisclaimer = e.Item as DisclaimerModel;
 
 			vm.ExpandOrCollapseSelectedDisclaimer(selectedDisclaimer);

@@ -58,9 +58,6 @@ namespace MelveLia.Views
                    
                     var query = System.Web.HttpUtility.ParseQueryString(uri.Query);
                     var code = query.Get("code");
-                    // Read but never checked; a redirect that carries an error and no code still
-                    // goes on to the token exchange and fails there.
-                    var error = query.Get("error");
 
                     // The token exchange runs on the UI thread because the success and failure
                     // paths replace MainPage, show alerts and change the web view.

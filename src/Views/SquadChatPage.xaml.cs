@@ -108,8 +108,6 @@ namespace MelveLia.Views
                         // Perform your delayed UX changes...
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            ChatModel message = new ChatModel();
-
                             if (vm.ChatMessages.Count > 0)
                             {
                                 // Add 5 minutes to the last sent message
@@ -161,8 +159,6 @@ namespace MelveLia.Views
                         // Perform your delayed UX changes...
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            ChatModel message = new ChatModel();
-
                             if (vm.ChatMessages.Count > 0)
                             {
                                 // Add 5 minutes to the last sent message
