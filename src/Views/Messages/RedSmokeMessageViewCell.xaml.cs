@@ -16,12 +16,12 @@ namespace MelveLia.Views.Messages
 
         private async void SmokeSignalMap_MapClicked(object sender, MapClickedEventArgs e)
         {
-            var p = (Xamarin.Forms.Maps.Map)sender;
+            var map = (Xamarin.Forms.Maps.Map)sender;
 
             // Assumes the pin added on Appearing is already there; an empty Pins list throws here.
-            var pinName = p.Pins[0].Label;
-            double latitude = p.Pins[0].Position.Latitude;
-            double longitude = p.Pins[0].Position.Longitude;
+            var pinName = map.Pins[0].Label;
+            double latitude = map.Pins[0].Position.Latitude;
+            double longitude = map.Pins[0].Position.Longitude;
 
             // Uses the Google Maps app when it can open; otherwise the platform's default maps
             // app.
