@@ -35,7 +35,7 @@ namespace MelveLia.Views
             // other invitation.
             var nickNameEntry = (((Button)sender).Parent as StackLayout).FindByName("UserNickname") as CustomControls.CustEntry;
             // Null and empty are both rejected; whitespace-only text still passes.
-            if (nickNameEntry.Text == null | nickNameEntry.Text == "")
+            if (nickNameEntry.Text == null || nickNameEntry.Text == "")
             {
                 await DisplayAlert("Missing Nickname", "Please provide your nickname for the squad.", "OK");
                 return;

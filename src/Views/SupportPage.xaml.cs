@@ -10,8 +10,7 @@ namespace MelveLia.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SupportPage : ContentPage
     {
-        public SupportPage
-        ()
+        public SupportPage()
         {
             InitializeComponent();
             NavigationPage.SetBackButtonTitle(this, "Back");

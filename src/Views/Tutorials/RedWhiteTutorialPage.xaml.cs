@@ -16,7 +16,6 @@ namespace MelveLia.Views.Tutorials
         /// </summary>
         public RedWhiteTutorialPage()
         {
-            // Must run first; it builds the XAML-declared controls before use.
             // InitializeComponent must run first so the XAML-defined controls exist before the
             // binding context is set.
             InitializeComponent();
